@@ -1,0 +1,37 @@
+using GaltaNorEndPointCore.Domain;
+using GaltaNorEndPointCore.Domain.BusinessTasks.Template.ImportExport;
+using TelviVio.InfrastructureServices;
+
+namespace TaltaRio.Domain.Services
+{
+    class XmlExportImportService
+    {
+        private XmlSerializerService _xmlSerializerService;
+        public XmlExportImportService(XmlSerializerService xmlSerializerService)
+        {
+            _xmlSerializerService = xmlSerializerService;
+        }
+
+        /// <summary>
+        /// Serializes first, then signs. The signing service is passed in per call rather than held
+        /// by this class.
+        /// </summary>
+        public string ExportToXml<T>(T obj, TrustedXmlSigningService trustedSiginingService)
+        {
+            return new XmlExportableObject<T>(obj, _xmlSerializerService)
+                .Export()
+                .ToSignedXml(trustedSiginingService);
+        }
+
+        /// <summary>
+        /// Mirror of export: the signing service goes to the importable object before the XML is
+        /// turned into T.
+        /// </summary>
+        public T ImportFromXml<T>(string xmlObj, TrustedXmlSigningService trustedSiginingService)
+        {
+            return new XmlImportableObject<T>(xmlObj, trustedSiginingService)
+                .Import()
+                .ToObject(_xmlSerializerService);
+        }
+    }
+}

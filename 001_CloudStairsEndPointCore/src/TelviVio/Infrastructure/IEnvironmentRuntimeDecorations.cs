@@ -1,0 +1,12 @@
+using CloudStairsFramework.Domain.Environments;
+
+namespace TelviVio.Infrastructure
+{
+    internal interface IEnvironmentRuntimeDecorations
+    {
+        /// <summary>
+        /// Wraps a core runtime with on-premises settings.
+        /// </summary>
+        IEnvironmentRuntime GetEnvironemnt(IEnvironmentRuntime coreRuntime, string onPremisesSettingsXml);
+    }
+}

@@ -1,0 +1,12 @@
+using CloudStairsFramework.Domain.Environments;
+
+namespace TelviVio.Infrastructure
+{
+    public interface IEnvironmentRuntimeFactory
+    {
+        /// <summary>
+        /// Builds a runtime for a type from both settings and config XML.
+        /// </summary>
+        IEnvironmentRuntime CreateRuntime(string environemntType, string onPremisesSettings, string environmentRuntimeConfigXml);
+    }
+}

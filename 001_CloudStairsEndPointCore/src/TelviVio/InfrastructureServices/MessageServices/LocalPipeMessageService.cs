@@ -1,0 +1,31 @@
+using System;
+using GaltaNorEndPointCore.Domain.Messeging.Abstract;
+using GaltaNorEndPointCore.Domain.Messeging;
+using GaltaNorEndPointCore.Domain;
+using TaltaRio.Domain.Services;
+
+namespace TelviVio.InfrastructureServices.MessageServices
+{
+    /// <summary>
+    /// Reports itself as external, yet ConsumeMessage always throws NotSupportedException, so no
+    /// message should be routed to it for consumption.
+    /// </summary>
+    class LocalPipeMessageService : MessageServiceBase, IMessageService
+    {
+        public LocalPipeMessageService(XmlExportImportService exportImportSerivce, TrustedXmlSigningService trustedXmlSigningService)
+            : base(exportImportSerivce, trustedXmlSigningService)
+        {
+        }
+
+
+        public bool IsExternal
+        {
+            get { return true; }
+        }
+
+        public void ConsumeMessage(Message message)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using GaltaNorEndPointCore.Domain.Messeging;
+using GaltaNorEndPointCore.Domain;
+using TaltaRio.Domain.Services;
+
+namespace TelviVio.InfrastructureServices.MessageServices
+{
+    /// <summary>
+    /// Holds the export/import and signing services and the OnMessageProduced event that the
+    /// subclasses raise.
+    /// </summary>
+    class MessageServiceBase
+    {
+        protected readonly XmlExportImportService _exportImportSerivce;
+        protected readonly TrustedXmlSigningService _trustedXmlSigningService;
+
+        public MessageServiceBase(XmlExportImportService exportImportSerivce, TrustedXmlSigningService trustedXmlSigningService)
+        {
+            _trustedXmlSigningService = trustedXmlSigningService;
+            _exportImportSerivce = exportImportSerivce;
+        }
+
+        public event EventHandler<MessageEventArgs> OnMessageProduced;
+
+        protected void RaiseOnMessageProduced(Message msg)
+        {
+            // With no subscribers, the message is dropped without error.
+            if (OnMessageProduced != null)
+            {
+                OnMessageProduced(this, new MessageEventArgs(msg));
+            }
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using System;
+using GaltaNorEndPointCore.Domain.Messeging.Abstract;
+using GaltaNorEndPointCore.Domain.Messeging;
+using GaltaNorEndPointCore.Infrastructure;
+using GaltaNorEndPointCore.Domain;
+using TelviVio.Domain;
+using GaltaNorFramework.Domain.Environments;
+using TelviVio.Domain.TaskRuntime;
+using TaltaRio.Domain.Services;
+
+namespace TelviVio.InfrastructureServices.MessageServices
+{
+    /// <summary>
+    /// Connects to the hub transport. Inbound XML is raised as Message events; outbound messages go
+    /// out as signed XML to message.To.
+    /// </summary>
+    class RemoteHubMessageService : MessageServiceBase, IMessageService
+    {
+        private readonly ITransportService _transportService;
+        public RemoteHubMessageService(
+            ITransportService transportService,
+            XmlExportImportService exportImportSerivce, 
+            TrustedXmlSigningService trustedXmlSigningService,
+            string listenAddress)
+            : base(exportImportSerivce, trustedXmlSigningService)
+        {                        
+            _transportService = transportService;
+            // Listening starts in the constructor, so a message may arrive before anyone
+            // subscribes to OnMessageProduced. With no handler, the raise does nothing. The
+            // 30-second span goes to the transport.
+            _transportService.ListenOnMessages(listenAddress, (msgXml) =>
+            {
+                var msgObj = _exportImportSerivce.ImportFromXml<Message>(msgXml, _trustedXmlSigningService);
+                RaiseOnMessageProduced(msgObj);
+            }, TimeSpan.FromSeconds(30));
+        }
+
+
+        public void ConsumeMessage(Message message)
+        {
+            // Each message is signed separately and addressed by its own To field.
+            _transportService.SendMessage(message.To, 
+                _exportImportSerivce.ExportToXml<Message>(message, _trustedXmlSigningService));
+        }
+
+        public bool IsExternal
+        {
+            get { return true; }
+        }
+    }
+}
