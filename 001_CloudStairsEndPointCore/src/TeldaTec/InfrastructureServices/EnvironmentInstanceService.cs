@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using GaltaNorFramework.Domain.Environments;
-using GaltaNorEndPointCore.Infrastructure;
+using CloudStairsFramework.Domain.Environments;
+using CloudStairsEndPointCore.Infrastructure;
 
 using VBScriptEnvironment;
 using MsSqlEnvironment;

@@ -1,5 +1,5 @@
 using System;
-using GaltaNorFramework.Domain.Runtime;
+using CloudStairsFramework.Domain.Runtime;
 
 namespace TelviVio.Domain
 {

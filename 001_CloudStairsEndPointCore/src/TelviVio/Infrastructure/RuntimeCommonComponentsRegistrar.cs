@@ -1,5 +1,5 @@
 using Autofac;
-using GaltaNorEndPointCore.Infrastructure;
+using CloudStairsEndPointCore.Infrastructure;
 using TelviVio.InfrastructureServices.Environments;
 using TelviVio.InfrastructureServices;
 using TaltaRio.Domain.Services;

@@ -1,7 +1,7 @@
 namespace AlveRo.Infrastructure {
     using GaltaNor.Infrastructure.Autofac;
     using EvbeDor.Model.TaskParameters;
-    using GaltaNorEndPointCore.Domain.BusinessTasks.PersistenceModel.TaskParameters;
+    using CloudStairsEndPointCore.Domain.BusinessTasks.PersistenceModel.TaskParameters;
     using AlveRo.Model.TaskParameters;
 
 

@@ -6,24 +6,25 @@ using Autofac;
 
 using GaltaNor.Infrastructure.Autofac;
 
-using GaltaNorClient.Model.Designer;
-using GaltaNorClient.Model.Designer.Deployments.Items;
-using GaltaNorClient.Model.Designer.Deployments.Types;
-using GaltaNorClient.Model.Designer.Steps;
-using GaltaNorClient.Model.Designer.Types;
-using GaltaNorClient.Model.Security;
+using EvbeDor.Model.Designer;
+using EvbeDor.Model.Designer.Deployments.Items;
+using EvbeDor.Model.Designer.Deployments.Types;
+using EvbeDor.Model.Designer.Steps;
+using EvbeDor.Model.Designer.Types;
+using EvbeDor.Model.Security;
 
 using SoltaRo.Invocation;
 
-using GaltaNorEndPointCore.Domain;
-using GaltaNorEndPointCore.Domain.BusinessTasks.PersistenceModel;
-using GaltaNorEndPointCore.Domain.Messeging;
+using CloudStairsEndPointCore.Domain;
+using CloudStairsEndPointCore.Domain.BusinessTasks.PersistenceModel;
+using CloudStairsEndPointCore.Domain.Messeging;
 
 using TeldaTec.InfrastructureServices;
 using TeldaTec.Repositories.SigningConfig;
 
-using GaltaNorMessaging.InfrastructureServices;
-using GaltaNorMessaging.InfrastructureServices.Security;
+using CloudStairsMessaging.InfrastructureServices;
+using CloudStairsMessaging.InfrastructureServices.Security;
+using CloudStairsMessaging.InfrastructureServices.MessagingTransportService;
 
 using TelviVio.InfrastructureServices;
 using TelviVio.InfrastructureServices.MessageServices;
@@ -80,10 +81,10 @@ namespace SoltaRo.ApplicationServices
             builder.RegisterType<TaskStep>().FindInternalConstructors().AsSelf();
             builder.RegisterType<TaskStepAssemblies>().FindInternalConstructors().AsSelf();
             builder.RegisterType<TaskProject>().FindInternalConstructors().AsSelf();
-            builder.RegisterType<InputDocument>().FindInternalConstructors().AsSelf();
+            builder.RegisterType<EvbeDor.Model.Designer.InputDocument>().FindInternalConstructors().AsSelf();
             builder.RegisterType<DeploymentItemType>().FindInternalConstructors().AsSelf();
             builder.RegisterType<DeploymentItemTypes>().FindInternalConstructors().AsSelf();
-            builder.RegisterType<DeploymentItem>().FindInternalConstructors().AsSelf();
+            builder.RegisterType<EvbeDor.Model.Designer.Deployments.Items.DeploymentItem>().FindInternalConstructors().AsSelf();
             builder.RegisterType<DeploymentItems>().FindInternalConstructors().AsSelf();
             builder.RegisterType<XmlSerializerService>().FindInternalConstructors().AsSelf();
 
@@ -96,7 +97,7 @@ namespace SoltaRo.ApplicationServices
 
             // The delegate itself is passed, not its result. The repository reads the certificate
             // or thumbprint whenever it invokes the delegate.
-            builder.RegisterType<CertStoreDefaultAuthorRepository>().AsImplementedInterfaces().WithParameter("certificateOrThumbprint", clientCertificateOrThumbprintFnc).SingleInstance();
+            builder.RegisterType<CertStoreDefaultAuthorRepository>().AsImplementedInterfaces().AsSelf().WithParameter("certificateOrThumbprint", clientCertificateOrThumbprintFnc).SingleInstance();
 
             builder.RegisterType<SharedSettings>().FindInternalConstructors().AsSelf();
 
@@ -150,7 +151,7 @@ namespace SoltaRo.ApplicationServices
 
             builder.RegisterType<RemoteHubMessageService>().FindInternalConstructors().AsSelf();
 
-            builder.RegisterType<GaltaNorEndPointCore.Domain.TrustedXmlSigningService>().As<GaltaNorEndPointCore.Domain.TrustedXmlSigningService>();
+            builder.RegisterType<CloudStairsEndPointCore.Domain.TrustedXmlSigningService>().As<CloudStairsEndPointCore.Domain.TrustedXmlSigningService>();
 
             builder.RegisterType<FileSystemPersistedStorage>()
               .FindInternalConstructors()

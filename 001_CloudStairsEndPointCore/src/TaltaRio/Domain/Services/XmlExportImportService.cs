@@ -1,5 +1,5 @@
-using GaltaNorEndPointCore.Domain;
-using GaltaNorEndPointCore.Domain.BusinessTasks.Template.ImportExport;
+using CloudStairsEndPointCore.Domain;
+using CloudStairsEndPointCore.Domain.BusinessTasks.Template.ImportExport;
 using TelviVio.InfrastructureServices;
 
 namespace TaltaRio.Domain.Services

@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using GaltaNorFramework.Domain.Runtime;
+using CloudStairsFramework.Domain.Runtime;
 
 namespace TelviVio.Domain.TaskRuntime
 {

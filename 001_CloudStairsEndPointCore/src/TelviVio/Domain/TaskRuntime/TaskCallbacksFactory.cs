@@ -1,5 +1,5 @@
-using GaltaNorEndPointCore.Domain;
-using GaltaNorEndPointCore.Domain.Messeging;
+using CloudStairsEndPointCore.Domain;
+using CloudStairsEndPointCore.Domain.Messeging;
 using System;
 using System.Xml.XPath;
 

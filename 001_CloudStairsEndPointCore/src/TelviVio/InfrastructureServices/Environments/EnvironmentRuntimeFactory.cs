@@ -1,5 +1,5 @@
-using GaltaNorFramework.Domain.Environments;
-using GaltaNorEndPointCore.Infrastructure;
+using CloudStairsFramework.Domain.Environments;
+using CloudStairsEndPointCore.Infrastructure;
 using System;
 using TelviVio.Infrastructure;
 

@@ -1,7 +1,7 @@
 using System;
-using GaltaNorFramework.Domain.Data;
-using GaltaNorFramework.Domain.Environments;
-using GaltaNorFramework.Domain.Runtime;
+using CloudStairsFramework.Domain.Data;
+using CloudStairsFramework.Domain.Environments;
+using CloudStairsFramework.Domain.Runtime;
 using TelviVio.Domain.Impersonation;
 
 namespace TelviVio.InfrastructureServices.Environments

@@ -1,4 +1,4 @@
-using GaltaNorFramework.Domain.Environments;
+using CloudStairsFramework.Domain.Environments;
 using TelviVio.Domain.Impersonation;
 using TelviVio.Infrastructure;
 

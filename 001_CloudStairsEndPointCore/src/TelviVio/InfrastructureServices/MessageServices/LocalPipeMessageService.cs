@@ -1,7 +1,7 @@
 using System;
-using GaltaNorEndPointCore.Domain.Messeging.Abstract;
-using GaltaNorEndPointCore.Domain.Messeging;
-using GaltaNorEndPointCore.Domain;
+using CloudStairsEndPointCore.Domain.Messeging.Abstract;
+using CloudStairsEndPointCore.Domain.Messeging;
+using CloudStairsEndPointCore.Domain;
 using TaltaRio.Domain.Services;
 
 namespace TelviVio.InfrastructureServices.MessageServices

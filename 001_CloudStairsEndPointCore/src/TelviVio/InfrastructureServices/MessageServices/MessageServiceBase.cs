@@ -1,6 +1,6 @@
 using System;
-using GaltaNorEndPointCore.Domain.Messeging;
-using GaltaNorEndPointCore.Domain;
+using CloudStairsEndPointCore.Domain.Messeging;
+using CloudStairsEndPointCore.Domain;
 using TaltaRio.Domain.Services;
 
 namespace TelviVio.InfrastructureServices.MessageServices

@@ -1,10 +1,10 @@
 using System;
-using GaltaNorEndPointCore.Domain.Messeging.Abstract;
-using GaltaNorEndPointCore.Domain.Messeging;
-using GaltaNorEndPointCore.Infrastructure;
-using GaltaNorEndPointCore.Domain;
+using CloudStairsEndPointCore.Domain.Messeging.Abstract;
+using CloudStairsEndPointCore.Domain.Messeging;
+using CloudStairsEndPointCore.Infrastructure;
+using CloudStairsEndPointCore.Domain;
 using TelviVio.Domain;
-using GaltaNorFramework.Domain.Environments;
+using CloudStairsFramework.Domain.Environments;
 using TelviVio.Domain.TaskRuntime;
 using TaltaRio.Domain.Services;
 

@@ -1,8 +1,8 @@
-using GaltaNorEndPointCore.Domain;
-using GaltaNorEndPointCore.Domain.Messeging;
-using GaltaNorEndPointCore.Domain.Messeging.Abstract;
-using GaltaNorEndPointCore.Infrastructure;
-using GaltaNorFramework.Domain.Environments;
+using CloudStairsEndPointCore.Domain;
+using CloudStairsEndPointCore.Domain.Messeging;
+using CloudStairsEndPointCore.Domain.Messeging.Abstract;
+using CloudStairsEndPointCore.Infrastructure;
+using CloudStairsFramework.Domain.Environments;
 using TelviVio.Domain;
 using TelviVio.Domain.TaskRuntime;
 using TaltaRio.Domain.Services;

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
-using GaltaNorEndPointCore.Domain.Messeging;
-using GaltaNorEndPointCore.Domain;
+using CloudStairsEndPointCore.Domain.Messeging;
+using CloudStairsEndPointCore.Domain;
 
 namespace TelviVio.InfrastructureServices.Settings
 {

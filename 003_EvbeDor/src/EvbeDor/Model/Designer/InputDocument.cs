@@ -4,7 +4,7 @@ namespace EvbeDor.Model.Designer {
     using EvbeDor.Model.Designer.Deployments.Items;
     using EvbeDor.Model.Designer.Deployments.Types;
     using EvbeDor.Model.Designer.Steps;
-    using GaltaNorEndPointCore.Infrastructure;
+    using CloudStairsEndPointCore.Infrastructure;
 
     /// <summary>
     /// Defers resolving deployment types and items until first read.

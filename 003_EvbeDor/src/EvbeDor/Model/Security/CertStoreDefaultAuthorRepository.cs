@@ -63,11 +63,9 @@ namespace EvbeDor.Model.Security {
         }
 
         private X509Certificate2 LoadCertificateFromString(string certificate) {
-            X509Certificate2 cert = new X509Certificate2();
-
             // Throws FormatException if the text is not valid Base64.
             byte[] rawData = Convert.FromBase64String(certificate);
-            cert.Import(rawData);
+            X509Certificate2 cert = new X509Certificate2(rawData);
 
             return cert;
         }

@@ -3,8 +3,8 @@ namespace EvbeDor.Model.TaskParameters {
     using System.Collections.Generic;
     using System.Linq;
     using EvbeDor.Model.TaskParameters;
-    using GaltaNorEndPointCore.Domain;
-    using GaltaNorEndPointCore.Domain.BusinessTasks.PersistenceModel.TaskParameters;
+    using CloudStairsEndPointCore.Domain;
+    using CloudStairsEndPointCore.Domain.BusinessTasks.PersistenceModel.TaskParameters;
     using TaltaRio.Domain.Services;
     using AlveRo.Model.TaskParameters;
 

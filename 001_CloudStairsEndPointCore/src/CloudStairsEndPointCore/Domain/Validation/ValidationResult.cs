@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace CloudStairsEndPointCore.Domain.Validation
+{
+    public class ValidationResult
+    {
+        public ValidationResult(IEnumerable<string> errorMessages, IEnumerable<string> warningMessages)
+        {
+            ErrorMessages = (errorMessages ?? new string[0]).ToList();
+            WarningMessages = (warningMessages ?? new string[0]).ToList();
+        }
+
+        public IReadOnlyList<string> ErrorMessages { get; }
+        public IReadOnlyList<string> WarningMessages { get; }
+
+        public void RaiseIfNotOk()
+        {
+            if (ErrorMessages.Count > 0)
+                throw new ApplicationException(string.Join(Environment.NewLine, ErrorMessages));
+        }
+    }
+
+    public class ValidationResultBuilder
+    {
+        private readonly List<string> _errorMessages = new List<string>();
+        private readonly List<string> _warningMessages = new List<string>();
+
+        public ValidationResult ToResult()
+        {
+            return new ValidationResult(_errorMessages, _warningMessages);
+        }
+    }
+}
