@@ -15,9 +15,8 @@ namespace TelviVio.Domain.TaskRuntime
             // Takes the first Name element at any depth; if there is none, reading Value throws
             // NullReferenceException.
             _eventName = XDocument.Parse(eventXml).XPathSelectElement(".//Name").Value;
-            // Each Data element yields its whole text content, including the text of nested
-            // elements.
-            _eventData = XDocument.Parse(eventXml).XPathSelectElements(".//Data")
+            // Each Item of a Data element yields one data item, as ToXmlString writes them.
+            _eventData = XDocument.Parse(eventXml).XPathSelectElements(".//Data/Item")
                 .Select(e => e.Value)
                 .ToArray();
         }
