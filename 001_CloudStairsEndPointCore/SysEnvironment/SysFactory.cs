@@ -11,6 +11,14 @@ namespace SysEnvironment
             return new ConfigurationSettings("SysRuntimeConfig", "Operating-system command", "Command", "Arguments");
         }
 
+        /// <summary>
+        /// A File deployment item: written under FileName to the command's working folder.
+        /// </summary>
+        internal static ConfigurationSettings NewFileItemConfig()
+        {
+            return new ConfigurationSettings("File", "File in the command's working folder", "FileName", "Content");
+        }
+
         public IEnvironmentRuntime Runtime()
         {
             return new SysRuntime();
@@ -23,7 +31,7 @@ namespace SysEnvironment
 
         public IEnumerable<IConfigurationBuilder> DocumentDeploymentItemConfigBuilders()
         {
-            return new IConfigurationBuilder[0];
+            return new IConfigurationBuilder[] { NewFileItemConfig() };
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using CloudStairsFramework.Domain.Configuration;
 using CloudStairsFramework.Domain.Environments;
@@ -26,8 +27,10 @@ namespace SysEnvironment
 
         public string Run(string inputDocument, IDictionary<string, IEnumerable<string>> deploymentConfigs = null, IDictionary<string, object> inputVariables = null, IDictionary<string, object> inputInitVariables = null)
         {
+            var workingFolder = Directory.CreateTempSubdirectory("sys-step-").FullName;
             var startInfo = new ProcessStartInfo(_config["Command"], _config["Arguments"] ?? "")
             {
+                WorkingDirectory = workingFolder,
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
@@ -35,22 +38,37 @@ namespace SysEnvironment
             };
             foreach (var variable in (inputInitVariables ?? new Dictionary<string, object>()).Concat(inputVariables ?? new Dictionary<string, object>()))
                 startInfo.Environment[variable.Key] = Convert.ToString(variable.Value);
-
-            using (var process = Process.Start(startInfo))
+            try
             {
-                process.ErrorDataReceived += (s, e) =>
+                IEnumerable<string> files = null;
+                deploymentConfigs?.TryGetValue("File", out files);
+                foreach (var fileXml in files ?? new string[0])
                 {
-                    if (e.Data != null)
-                        OnDebugOutputProduced?.Invoke(e.Data);
-                };
-                process.BeginErrorReadLine();
-                var output = process.StandardOutput.ReadToEndAsync();
-                process.StandardInput.Write(inputDocument ?? "");
-                process.StandardInput.Close();
-                process.WaitForExit();
-                if (process.ExitCode != 0)
-                    throw new ApplicationException(_config["Command"] + " exited with code " + process.ExitCode);
-                return output.Result;
+                    var file = SysFactory.NewFileItemConfig();
+                    file.FromXml(fileXml);
+                    File.WriteAllText(Path.Combine(workingFolder, Path.GetFileName(file["FileName"])), file["Content"] ?? "");
+                }
+
+                using (var process = Process.Start(startInfo))
+                {
+                    process.ErrorDataReceived += (s, e) =>
+                    {
+                        if (e.Data != null)
+                            OnDebugOutputProduced?.Invoke(e.Data);
+                    };
+                    process.BeginErrorReadLine();
+                    var output = process.StandardOutput.ReadToEndAsync();
+                    process.StandardInput.Write(inputDocument ?? "");
+                    process.StandardInput.Close();
+                    process.WaitForExit();
+                    if (process.ExitCode != 0)
+                        throw new ApplicationException(_config["Command"] + " exited with code " + process.ExitCode);
+                    return output.Result;
+                }
+            }
+            finally
+            {
+                Directory.Delete(workingFolder, true);
             }
         }
     }
