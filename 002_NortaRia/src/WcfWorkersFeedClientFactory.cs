@@ -2,7 +2,6 @@ using JalriTra;
 using System;
 using System.Diagnostics;
 using System.ServiceModel;
-using System.ServiceModel.Configuration;
 
 namespace NortaRia
 {

@@ -82,15 +82,11 @@ namespace NortaRia
         }
 
         /// <summary>
-        /// Returns false if the key is already open. The check and the insert are two separate
-        /// steps, so two concurrent callers with the same key can both get true.
+        /// Returns false if the key is already open.
         /// </summary>
         public bool OpenFeed(string key)
         {
-            if (_activeKeys.ContainsKey(key))
-                return false;
-            _activeKeys[key] = true;
-            return true;
+            return _activeKeys.TryAdd(key, true);
         }
 
         public void Dispose()
