@@ -107,6 +107,7 @@ namespace CloudStairs.Tests
             probe.Stop();
             var url = "http://127.0.0.1:" + port + "/";
             var requests = new List<HttpListenerRequest>();
+            var clientGaveUp = new ManualResetEventSlim();
             using (var listener = new HttpListener())
             using (var kernel = AppServerKernel())
             {
@@ -119,7 +120,7 @@ namespace CloudStairs.Tests
                         var context = listener.GetContext();
                         requests.Add(context.Request);
                         if (context.Request.Url.AbsolutePath == "/slow")
-                            Thread.Sleep(1500);
+                            clientGaveUp.Wait(TimeSpan.FromSeconds(30));
                         var body = Encoding.UTF8.GetBytes("<ok/>");
                         try { context.Response.OutputStream.Write(body, 0, body.Length); context.Response.Close(); } catch (Exception) { }
                     }
@@ -131,6 +132,7 @@ namespace CloudStairs.Tests
                 client.SetBasicAuth("user", "pass");
                 Assert.Equal("<ok/>", client.DownloadString(url, 5000));
                 Assert.Throws<WebException>(() => client.DownloadString(url + "slow", 300));
+                clientGaveUp.Set();
                 server.Join();
 
                 Assert.Equal("application/xml", requests[0].Headers["Accept"]);
