@@ -107,6 +107,22 @@ namespace CloudStairs.Tests
         }
 
         [Fact]
+        public void VBScriptStepRunsItsProcedureInTheScriptEngine()
+        {
+            const string script = "Function Greet()\n    Greet = \"hello\"\nEnd Function\nSub Log(Text)\nEnd Sub";
+            using (var container = TestAuthors.EndPointContainer(TestAuthors.Settings()))
+            {
+                // The stand-in engine off Windows runs no VBScript, so the procedure gives Empty.
+                var run = Consume(container, RunRequest(TestAuthors.RunRequest(new TaskTemplate(new[] { TestAuthors.Step("s1", "VBScriptEnvironment", "Script", script, "Procedure", "Greet") }), "")), Finished);
+                Assert.Equal("", run.Single(m => m.PayloadType == "TaskRunResult").PayloadData);
+
+                // Log takes one argument and the step has no variables.
+                var wrongArguments = Consume(container, RunRequest(TestAuthors.RunRequest(new TaskTemplate(new[] { TestAuthors.Step("s1", "VBScriptEnvironment", "Script", script, "Procedure", "Log") }), "")), Finished);
+                Assert.Contains("Wrong number of arguments", wrongArguments.Last().PayloadData);
+            }
+        }
+
+        [Fact]
         public void RuntimeIsImpersonatedOnlyWhenOnPremisesSettingsNameAWindowsUser()
         {
             const string withUser = "<Settings><Setting><Name>RuntimeWindowsUserName</Name><ValueAsString>CORP\\svc</ValueAsString></Setting>"
