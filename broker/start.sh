@@ -40,15 +40,17 @@ password_file $run/passwd
 allow_anonymous false
 CONF
 
+listening() { (exec 3<>/dev/tcp/127.0.0.1/5671) 2>/dev/null; }
+
 # A broker already on the port but serving another CA's certificate (another checkout) is replaced.
-if (exec 3<>/dev/tcp/127.0.0.1/5671) 2>/dev/null && ! openssl s_client -connect 127.0.0.1:5671 \
+if listening && ! openssl s_client -connect 127.0.0.1:5671 \
      -CAfile "$run/ca.crt" -verify_return_error </dev/null >/dev/null 2>&1; then
   pkill -x mosquitto || true
-  for _ in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/5671) 2>/dev/null || break; sleep 0.1; done
+  for _ in $(seq 50); do listening || break; sleep 0.1; done
 fi
-if ! (exec 3<>/dev/tcp/127.0.0.1/5671) 2>/dev/null; then
+if ! listening; then
   mosquitto_bin=$(command -v mosquitto || echo /usr/sbin/mosquitto)
   "$mosquitto_bin" -d -c "$run/mosquitto.conf"
-  for _ in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/5671) 2>/dev/null && break; sleep 0.1; done
+  for _ in $(seq 50); do listening && break; sleep 0.1; done
 fi
 echo "broker: messaging.example:5671 (CA $run/ca.crt)"

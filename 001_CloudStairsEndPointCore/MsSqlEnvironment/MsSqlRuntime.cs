@@ -33,7 +33,7 @@ namespace MsSqlEnvironment
             using (var command = new SqlCommand(_config["Sql"], connection))
             {
                 connection.InfoMessage += (s, e) => OnDebugOutputProduced?.Invoke(e.Message);
-                foreach (var variable in (inputInitVariables ?? new Dictionary<string, object>()).Concat(inputVariables ?? new Dictionary<string, object>()))
+                foreach (var variable in RuntimeVariables.InitThenInput(inputInitVariables, inputVariables))
                     command.Parameters.AddWithValue("@" + variable.Key, variable.Value ?? DBNull.Value);
                 connection.Open();
                 var rows = new XElement("Rows");

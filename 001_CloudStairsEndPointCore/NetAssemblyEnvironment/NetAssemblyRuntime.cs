@@ -40,8 +40,7 @@ namespace NetAssemblyEnvironment
             var method = type.GetMethod(_config["MethodName"], BindingFlags.Public | BindingFlags.Static)
                 ?? throw new MissingMethodException(_config["TypeName"], _config["MethodName"]);
 
-            var variables = (inputInitVariables ?? new Dictionary<string, object>())
-                .Concat(inputVariables ?? new Dictionary<string, object>())
+            var variables = RuntimeVariables.InitThenInput(inputInitVariables, inputVariables)
                 .ToDictionary(v => v.Key, v => v.Value);
             Action<string> debugOutput = text => OnDebugOutputProduced?.Invoke(text);
             Action<BusinessEvent> raiseEvent = e => OnEventProduced?.Invoke(e);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using CloudStairsFramework.Domain.Configuration;
 using CloudStairsFramework.Domain.Environments;
 using CloudStairsFramework.Domain.Runtime;
@@ -36,7 +35,7 @@ namespace SysEnvironment
                 RedirectStandardError = true,
                 UseShellExecute = false
             };
-            foreach (var variable in (inputInitVariables ?? new Dictionary<string, object>()).Concat(inputVariables ?? new Dictionary<string, object>()))
+            foreach (var variable in RuntimeVariables.InitThenInput(inputInitVariables, inputVariables))
                 startInfo.Environment[variable.Key] = Convert.ToString(variable.Value);
             try
             {

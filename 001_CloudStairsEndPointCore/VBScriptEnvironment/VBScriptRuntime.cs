@@ -25,8 +25,7 @@ namespace VBScriptEnvironment
         {
             var sc = new ScriptControl { Language = "vbscript", AllowUI = false };
             sc.AddCode(_config["Script"]);
-            object[] args = (inputInitVariables ?? new Dictionary<string, object>())
-                .Concat(inputVariables ?? new Dictionary<string, object>())
+            object[] args = RuntimeVariables.InitThenInput(inputInitVariables, inputVariables)
                 .Select(v => (object)new ComStringWrapper(Convert.ToString(v.Value)))
                 .ToArray();
             return Convert.ToString(sc.Run(_config["Procedure"], ref args));

@@ -86,17 +86,9 @@ namespace CloudStairs.Tests
             reverse.InputDocument.SourceStepId = "s1";
             var task = new TaskTemplate(new[] { TestAuthors.Step("s1", "SysEnvironment", "Command", "sort"), reverse });
 
-            var exportImport = new TaltaRio.Domain.Services.XmlExportImportService(new TelviVio.InfrastructureServices.XmlSerializerService());
-            var request = TestAuthors.RunRequest(task, "b\na\n");
             using (var container = TestAuthors.EndPointContainer(TestAuthors.Settings()))
             {
-                // The variable reaches the NetAssembly step only: it is set for that step here.
-                var runTemplate = exportImport.ImportFromXml<CloudStairsEndPointCore.Domain.BusinessTasks.Template.TaskRunTemplate>(request, TestAuthors.Signing(TestAuthors.Client, TestAuthors.Client));
-                runTemplate.Initialize(TestAuthors.Signing(TestAuthors.Client, TestAuthors.Client), exportImport);
-                var parameters = runTemplate.TrustedTaskParameters.ToObjectModel();
-                parameters.StepParameters[1].InputVariables.Add(new CloudStairsEndPointCore.Domain.BusinessTasks.PersistenceModel.TaskParameters.StepInputVariableTemplate { Name = "suffix", Value = "!" });
-                runTemplate.TaskParametersXml = exportImport.ExportToXml(parameters, TestAuthors.Signing(TestAuthors.Client));
-                var messages = Consume(container, RunRequest(exportImport.ExportToXml(runTemplate, TestAuthors.Signing(TestAuthors.Client))), Finished);
+                var messages = Consume(container, RunRequest(TestAuthors.RunRequest(task, "b\na\n", variable: "suffix", value: "!")), Finished);
 
                 Assert.Equal("\nb\na!", messages.Single(m => m.PayloadType == "TaskRunResult").PayloadData);
                 Assert.Contains(messages, m => m.PayloadType == "TaskDebugOutput" && m.PayloadData == "reversing a\nb\n");

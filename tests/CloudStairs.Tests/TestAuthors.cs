@@ -83,14 +83,20 @@ namespace CloudStairs.Tests
 
         /// <summary>
         /// A run request as the invoker makes it: the task template signed by the designer, the
-        /// parameters, and the whole signed by the invoker.
+        /// parameters (each step given the variable, when one is named), and the whole signed by the
+        /// invoker.
         /// </summary>
-        public static string RunRequest(TaskTemplate task, string inputDocument, X509Certificate2 designer = null, X509Certificate2 invoker = null)
+        public static string RunRequest(TaskTemplate task, string inputDocument, X509Certificate2 designer = null, X509Certificate2 invoker = null, string variable = null, object value = null)
         {
             var exportImport = new XmlExportImportService(new XmlSerializerService());
             var parameters = new StepsParametersTemplate();
             foreach (var step in task.Steps)
-                parameters.StepParameters.Add(new StepParametersTemplate { StepId = step.StepId, EnvironmentId = "local", InputDocument = inputDocument });
+            {
+                var stepParameters = new StepParametersTemplate { StepId = step.StepId, EnvironmentId = "local", InputDocument = inputDocument };
+                if (variable != null)
+                    stepParameters.InputVariables.Add(new StepInputVariableTemplate { Name = variable, Value = value });
+                parameters.StepParameters.Add(stepParameters);
+            }
             var taskRunTemplate = new TaskRunTemplate
             {
                 TaskTemplateXml = exportImport.ExportToXml(task, Signing(designer ?? Client)),

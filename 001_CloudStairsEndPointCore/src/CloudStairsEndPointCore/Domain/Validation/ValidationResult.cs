@@ -24,12 +24,9 @@ namespace CloudStairsEndPointCore.Domain.Validation
 
     public class ValidationResultBuilder
     {
-        private readonly List<string> _errorMessages = new List<string>();
-        private readonly List<string> _warningMessages = new List<string>();
-
         public ValidationResult ToResult()
         {
-            return new ValidationResult(_errorMessages, _warningMessages);
+            return new ValidationResult(null, null);
         }
     }
 }
