@@ -129,9 +129,19 @@ namespace CloudStairs.Tests
 
             using (Program.Start(settings))
             {
-                Assert.Equal("\nraep\nelppa!", invoker.Invoke());
+                Assert.Equal("\nraep\nelppa!", invoker.Invoke(true));
                 Assert.Contains("sorted", debugOutput);
                 Assert.Equal(new[] { "apple\npear\n", "!" }, businessEvent.EventData);
+
+                // A call that ends early leaves no replies or handlers behind for the next one.
+                var handlers = invoker.OnDebugOutput.GetInvocationList().Length;
+                invoker.OnBusinessEvent = e => { System.Threading.Thread.Sleep(1000); throw new InvalidOperationException("handler failed"); };
+                Assert.Throws<InvalidOperationException>(() => invoker.Invoke(true));
+                invoker.OnBusinessEvent = null;
+                parameters.Steps.Last().InputVariables.Single().Value = "?";
+                invoker.ParametersXml = client.NewParametersEditor().ToXml(parameters);
+                Assert.Equal("\nraep\nelppa?", invoker.Invoke(true));
+                Assert.Equal(handlers, invoker.OnDebugOutput.GetInvocationList().Length);
 
                 ((ConfigurationSettings)project.Steps.First().RuntimeConfig)["Arguments"] = "-c \"exit 3\"";
                 var failing = client.NewInvoker("cloudstairs", "cloudstairs");

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CloudStairsEndPointCore.Domain.BusinessTasks.PersistenceModel;
+using CloudStairsEndPointCore.Domain.BusinessTasks.Template;
 using CloudStairsEndPointCore.Domain.DataMapping;
 using TaltaRio.Domain.Services;
 using TelviVio.Domain.TaskRuntime;
@@ -49,6 +50,14 @@ namespace CloudStairs.Tests
             var loaded = new BusinessEventData(xml);
             Assert.Equal("Done", loaded.EventName);
             Assert.Equal(new[] { "a", "b" }, loaded.EventData);
+            Assert.Empty(new BusinessEventData(new BusinessEventData("Done", new string[0]).ToXmlString()).EventData);
+        }
+
+        [Fact]
+        public void StepRunHostWithoutEndPointOrLocalEnvironmentFailsValidation()
+        {
+            Assert.Empty(new StepRunHostId("ep", "local").Validate().ErrorMessages);
+            Assert.Equal(2, new StepRunHostId(null, "").Validate().ErrorMessages.Count);
         }
     }
 }

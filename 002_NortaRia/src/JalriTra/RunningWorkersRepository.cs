@@ -66,7 +66,7 @@ namespace JalriTra
 
                         Trace.WriteLine("commandLine:" + process);
                     }
-                    catch (InvalidOperationException ex)
+                    catch (Exception ex) when (ex is InvalidOperationException || ex is System.ComponentModel.Win32Exception)
                     {
                         Trace.WriteLine(ex.Message);
                         continue;

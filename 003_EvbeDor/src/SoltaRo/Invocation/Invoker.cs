@@ -44,6 +44,12 @@ namespace SoltaRo.Invocation
         /// </summary>
         BlockingCollection<Message> _messageQueue = new BlockingCollection<Message>(100);
 
+        /// <summary>
+        /// The handler that gathers debug output for the console, kept so the next call can
+        /// remove it.
+        /// </summary>
+        Action<string> _debugOutputToStdOutHandler;
+
         internal Invoker(SharedSettings sharedSettings, Func<ITransportService, string, RemoteHubMessageService> externalTransportServiceFactory, MessagingTransportServiceSimpleFactory mqttTransportServiceFactory, XmlExportImportService exportImportService, TrustedXmlSigningService trustedXmlSigningService, Func<Message> messageFactory)
         {
             _sharedSettings = sharedSettings;
@@ -63,11 +69,12 @@ namespace SoltaRo.Invocation
             TaskRunTemplate taskRunTemplate = new TaskRunTemplate();
             StringBuilder debugOutputSb = new StringBuilder();
 
+            // The previous call's handler is removed, so each buffer gathers only its own call's
+            // output.
+            OnDebugOutput -= _debugOutputToStdOutHandler;
             if (debugOutputToStdOut == true)
             {
-                // The handler is added on every call and never removed, so repeated calls on one
-                // Invoker keep appending to earlier buffers.
-                OnDebugOutput += text =>
+                OnDebugOutput += _debugOutputToStdOutHandler = text =>
                 {
                     debugOutputSb.AppendLine(text);
                 };
@@ -119,10 +126,14 @@ namespace SoltaRo.Invocation
 
                 messageService.OnMessageProduced += (s, e) =>
                 {
-                    System.Diagnostics.Trace.TraceInformation(e.Content.PayloadType + " - e.Content.PayloadData");
+                    System.Diagnostics.Trace.TraceInformation(e.Content.PayloadType + " - " + e.Content.PayloadData);
 
                     _messageQueue.Add(e.Content);
                 };
+
+                // Replies left from an earlier call that ended with an exception are dropped, so
+                // they are not read as this call's.
+                while (_messageQueue.TryTake(out _)) { }
 
                 // The request is sent only after the handler is attached, so early replies are not
                 // lost.

@@ -1,7 +1,9 @@
 namespace Optima.Domain
 {
 	using System;
+	using System.Data.Common;
 	using System.Diagnostics;
+	using System.Text;
 	using MSScriptControl;
 	using Properties;
 	using VBScriptEnvironment.ComObjects;
@@ -131,23 +133,31 @@ namespace Optima.Domain
 
 			// SQL authentication is used, so the user and password below are required.
 			string sqlTrusitedConnectionStr = "Trusted_Connection=no";
-			string sqlCfgDataBaseStr = "Database=" + sqlCfgDataBase;
-			string sqlServerStr = "Server=" + sqlServerName + ";" + sqlCfgDataBaseStr + ";" + sqlTrusitedConnectionStr;
+			string sqlCfgDataBaseStr = KeyValue("Database", sqlCfgDataBase);
+			string sqlServerStr = KeyValue("Server", sqlServerName) + ";" + sqlCfgDataBaseStr + ";" + sqlTrusitedConnectionStr;
             
             string provider = "Provider=SQLOLEDB";
-			string pswStr = $"Password={sqlServerPassword}";
-			string userStr = $"User ID={sqlServerUser}";
+			string pswStr = KeyValue("Password", sqlServerPassword);
+			string userStr = KeyValue("User ID", sqlServerUser);
 
-			string propStr = "Extended Properties=\"" + sqlServerStr + "\"";
+			string propStr = KeyValue("Extended Properties", sqlServerStr);
 			string psecureStr = "Persist Security Info=True";
 
             // Example: server S, database D, user u, password p give
             // "Provider=SQLOLEDB;Password=p;Persist Security Info=True;User ID=u;Extended
-            // Properties="Server=S;Database=D;Trusted_Connection=no";". Values are not escaped, so
-            // a ';' or '"' in any of them changes the parsing.
+            // Properties="Server=S;Database=D;Trusted_Connection=no";". A value holding a ';' or '"'
+            // is quoted, so it stays one value.
             var conStr = provider + ";" + pswStr + ";" + psecureStr + ";" + userStr + ";" + propStr + ";";
 
             return Convert.ToString(conStr);
+		}
+
+		// "keyword=value", the value quoted where it holds characters such as ';' or '"'.
+		static string KeyValue(string keyword, string value)
+		{
+			var pair = new StringBuilder();
+			DbConnectionStringBuilder.AppendKeyValuePair(pair, keyword, value);
+			return pair.ToString();
 		}
 	}
 }

@@ -49,6 +49,10 @@ namespace CloudStairsEndPointCore.Domain.DataMapping
 
         public void Remove(T1 key)
         {
+            if (_readOnly)
+            {
+                throw new System.InvalidOperationException("Collection is read-only");
+            }
             _mappings.Remove(key);
         }
 

@@ -49,7 +49,7 @@ namespace EvbeDor.Model.Security {
         }
 
         X509Certificate2 LoadCertificateByThumbprint(string thumbprint) {
-            X509Store store = new X509Store(this.Store, StoreLocation.CurrentUser);
+            using (X509Store store = new X509Store(this.Store, StoreLocation.CurrentUser))
             {
                 store.Open(OpenFlags.OpenExistingOnly);
                 // validOnly is false so expired or untrusted certificates are still found.

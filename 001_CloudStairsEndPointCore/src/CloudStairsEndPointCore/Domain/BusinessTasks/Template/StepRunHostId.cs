@@ -53,7 +53,7 @@ namespace CloudStairsEndPointCore.Domain.BusinessTasks.Template
             {
                 errorMessages.Add("LocalEnvironmentId is missing");
             }
-            return new ValidationResult(null, null);
+            return new ValidationResult(errorMessages, null);
         }
     }
 }
