@@ -24,19 +24,19 @@ namespace TeldaTec.InfrastructureServices
         private Dictionary<string, Func<IEnvironmentFactory>> _runtimeFactories = new Dictionary<string, Func<IEnvironmentFactory>>(){
             { 
                 typeof(VBScriptRuntime).Assembly.GetName().Name,   
-                () => new VBScriptFactory() as IEnvironmentFactory
+                () => new VBScriptFactory()
             },
             { 
                 typeof(MsSqlRuntime).Assembly.GetName().Name,   
-                () => new MsSqlFactory() as IEnvironmentFactory
+                () => new MsSqlFactory()
             },
             { 
                 typeof(SysRuntime).Assembly.GetName().Name,   
-                () => new SysFactory() as IEnvironmentFactory
+                () => new SysFactory()
             },
             { 
                 typeof(NetAssemblyRuntime).Assembly.GetName().Name,   
-                () => new NetAssemblyFactory() as IEnvironmentFactory
+                () => new NetAssemblyFactory()
             },
         };
 

@@ -7,6 +7,6 @@ namespace TelviVio.Infrastructure
         /// <summary>
         /// Wraps a core runtime with on-premises settings.
         /// </summary>
-        IEnvironmentRuntime GetEnvironemnt(IEnvironmentRuntime coreRuntime, string onPremisesSettingsXml);
+        IEnvironmentRuntime GetEnvironment(IEnvironmentRuntime coreRuntime, string onPremisesSettingsXml);
     }
 }

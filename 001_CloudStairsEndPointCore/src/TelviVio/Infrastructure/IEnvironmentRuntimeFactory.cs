@@ -7,6 +7,6 @@ namespace TelviVio.Infrastructure
         /// <summary>
         /// Builds a runtime for a type from both settings and config XML.
         /// </summary>
-        IEnvironmentRuntime CreateRuntime(string environemntType, string onPremisesSettings, string environmentRuntimeConfigXml);
+        IEnvironmentRuntime CreateRuntime(string environmentType, string onPremisesSettings, string environmentRuntimeConfigXml);
     }
 }

@@ -16,20 +16,20 @@ namespace TaltaRio.Domain.Services
         /// Serializes first, then signs. The signing service is passed in per call rather than held
         /// by this class.
         /// </summary>
-        public string ExportToXml<T>(T obj, TrustedXmlSigningService trustedSiginingService)
+        public string ExportToXml<T>(T obj, TrustedXmlSigningService trustedSigningService)
         {
             return new XmlExportableObject<T>(obj, _xmlSerializerService)
                 .Export()
-                .ToSignedXml(trustedSiginingService);
+                .ToSignedXml(trustedSigningService);
         }
 
         /// <summary>
         /// Mirror of export: the signing service goes to the importable object before the XML is
         /// turned into T.
         /// </summary>
-        public T ImportFromXml<T>(string xmlObj, TrustedXmlSigningService trustedSiginingService)
+        public T ImportFromXml<T>(string xmlObj, TrustedXmlSigningService trustedSigningService)
         {
-            return new XmlImportableObject<T>(xmlObj, trustedSiginingService)
+            return new XmlImportableObject<T>(xmlObj, trustedSigningService)
                 .Import()
                 .ToObject(_xmlSerializerService);
         }

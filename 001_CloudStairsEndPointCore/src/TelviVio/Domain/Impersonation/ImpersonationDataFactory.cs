@@ -73,11 +73,11 @@ namespace TelviVio.Domain.Impersonation
             // The optional group takes everything up to the last backslash as the domain, because
             // (.*) is greedy. For example "CORP\\svc" gives Domain "CORP" and User "svc", and
             // "svc" gives an empty Domain.
-            var r = new System.Text.RegularExpressions.Regex(@"((.*)\\){0,1}(.*)");
-            var m = r.Match(name);
+            var domainAndUser = new System.Text.RegularExpressions.Regex(@"((.*)\\){0,1}(.*)");
+            var match = domainAndUser.Match(name);
 
-            Domain = m.Groups[2].Value;
-            User = m.Groups[3].Value;
+            Domain = match.Groups[2].Value;
+            User = match.Groups[3].Value;
 
             Password = password;
         }

@@ -11,9 +11,9 @@ namespace TelviVio.Domain.TaskRuntime
         /// Both callbacks capture replyTo, so every debug line and event from one task goes back to
         /// that request's sender.
         /// </summary>
-        public TaskRunCallbacks CreateCallacks(Action<Message> RaiseOnMessageProduced, string replyTo)
+        public TaskRunCallbacks CreateCallbacks(Action<Message> raiseOnMessageProduced, string replyTo)
         {
-            var taskCallacks = new TaskRunCallbacks(
+            return new TaskRunCallbacks(
                 onDebugOutputCallback: (text) =>
                 {
                     var msg = new Message()
@@ -24,7 +24,7 @@ namespace TelviVio.Domain.TaskRuntime
                         PayloadData = text
                     };
 
-                    RaiseOnMessageProduced(msg);
+                    raiseOnMessageProduced(msg);
                 },
                 onEventCallback: (businessEvent) =>
                 {
@@ -42,9 +42,8 @@ namespace TelviVio.Domain.TaskRuntime
                         From = ""
                     };
 
-                    RaiseOnMessageProduced(msg);
+                    raiseOnMessageProduced(msg);
                 });
-            return taskCallacks;
         }
     }
 }

@@ -31,7 +31,7 @@ namespace TelviVio.InfrastructureServices.Environments
             // A blank or unknown environmentType throws here. The decorator sees the on-premises
             // settings and decides from them whether to wrap.
             var runtime = _runtimeDecorator
-                .GetEnvironemnt(
+                .GetEnvironment(
                     _environmentInstanceService.GetEnvironmentFactory(environmentType).Runtime(),
                     onPremisesSettingsXml);
 

@@ -12,12 +12,12 @@ namespace TelviVio.InfrastructureServices.Environments
         private readonly ImpersonationDataFactory _impersonationDataFactory;
         private readonly ImpersonatedEnvironmentRuntime.Factory _impersonatedEnvironmentFactory;
 
-        public ImpersonatedRuntimeFactory(ImpersonatedEnvironmentRuntime.Factory impersonatedEnvironmentFactory, ImpersonationDataFactory impersonationData)
+        public ImpersonatedRuntimeFactory(ImpersonatedEnvironmentRuntime.Factory impersonatedEnvironmentFactory, ImpersonationDataFactory impersonationDataFactory)
         {
             _impersonatedEnvironmentFactory = impersonatedEnvironmentFactory;
-            _impersonationDataFactory = impersonationData;
+            _impersonationDataFactory = impersonationDataFactory;
         }
-        public IEnvironmentRuntime GetEnvironemnt(IEnvironmentRuntime coreRuntime, string onPremisesSettingsXml)
+        public IEnvironmentRuntime GetEnvironment(IEnvironmentRuntime coreRuntime, string onPremisesSettingsXml)
         {
             var impersonationData = _impersonationDataFactory.BuildFromXml(onPremisesSettingsXml);
             // No impersonation data means the core runtime is returned unwrapped.

@@ -12,8 +12,8 @@ namespace TelviVio.InfrastructureServices.MessageServices
     /// </summary>
     class LocalPipeMessageService : MessageServiceBase, IMessageService
     {
-        public LocalPipeMessageService(XmlExportImportService exportImportSerivce, TrustedXmlSigningService trustedXmlSigningService)
-            : base(exportImportSerivce, trustedXmlSigningService)
+        public LocalPipeMessageService(XmlExportImportService exportImportService, TrustedXmlSigningService trustedXmlSigningService)
+            : base(exportImportService, trustedXmlSigningService)
         {
         }
 

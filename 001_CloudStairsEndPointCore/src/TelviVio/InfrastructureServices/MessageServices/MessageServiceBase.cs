@@ -11,13 +11,13 @@ namespace TelviVio.InfrastructureServices.MessageServices
     /// </summary>
     class MessageServiceBase
     {
-        protected readonly XmlExportImportService _exportImportSerivce;
+        protected readonly XmlExportImportService _exportImportService;
         protected readonly TrustedXmlSigningService _trustedXmlSigningService;
 
-        public MessageServiceBase(XmlExportImportService exportImportSerivce, TrustedXmlSigningService trustedXmlSigningService)
+        public MessageServiceBase(XmlExportImportService exportImportService, TrustedXmlSigningService trustedXmlSigningService)
         {
             _trustedXmlSigningService = trustedXmlSigningService;
-            _exportImportSerivce = exportImportSerivce;
+            _exportImportService = exportImportService;
         }
 
         public event EventHandler<MessageEventArgs> OnMessageProduced;

@@ -19,10 +19,10 @@ namespace TelviVio.InfrastructureServices.MessageServices
         private readonly ITransportService _transportService;
         public RemoteHubMessageService(
             ITransportService transportService,
-            XmlExportImportService exportImportSerivce, 
+            XmlExportImportService exportImportService, 
             TrustedXmlSigningService trustedXmlSigningService,
             string listenAddress)
-            : base(exportImportSerivce, trustedXmlSigningService)
+            : base(exportImportService, trustedXmlSigningService)
         {                        
             _transportService = transportService;
             // Listening starts in the constructor, so a message may arrive before anyone
@@ -30,7 +30,7 @@ namespace TelviVio.InfrastructureServices.MessageServices
             // 30-second span goes to the transport.
             _transportService.ListenOnMessages(listenAddress, (msgXml) =>
             {
-                var msgObj = _exportImportSerivce.ImportFromXml<Message>(msgXml, _trustedXmlSigningService);
+                var msgObj = _exportImportService.ImportFromXml<Message>(msgXml, _trustedXmlSigningService);
                 RaiseOnMessageProduced(msgObj);
             }, TimeSpan.FromSeconds(30));
         }
@@ -40,7 +40,7 @@ namespace TelviVio.InfrastructureServices.MessageServices
         {
             // Each message is signed separately and addressed by its own To field.
             _transportService.SendMessage(message.To, 
-                _exportImportSerivce.ExportToXml<Message>(message, _trustedXmlSigningService));
+                _exportImportService.ExportToXml<Message>(message, _trustedXmlSigningService));
         }
 
         public bool IsExternal

@@ -24,10 +24,10 @@ namespace TelviVio.InfrastructureServices.MessageServices
         public TaskRunMessageService(
             RuntimeState runtimeState,
             IBusinessTaskRunService taskRunService,
-            XmlExportImportService exportImportSerivce,
+            XmlExportImportService exportImportService,
             TrustedXmlSigningService trustedXmlSigningService,
             TaskCallbacksFactory taskCallbacksFactory)
-            : base(exportImportSerivce, trustedXmlSigningService)
+            : base(exportImportService, trustedXmlSigningService)
         {
             _taskRunService = taskRunService;
             _runtimeState = runtimeState;
@@ -49,7 +49,7 @@ namespace TelviVio.InfrastructureServices.MessageServices
                 {
                     Trace.TraceWarning("Restart requested, run job skipped");
 
-                    var errMMsg = new Message()
+                    var errorMessage = new Message()
                     {
                         To = requestMessage.ReplyTo,
                         ReplyTo = "",
@@ -57,7 +57,7 @@ namespace TelviVio.InfrastructureServices.MessageServices
                         PayloadData = "Restart requested, run job skipped"
                     };
 
-                    RaiseOnMessageProduced(errMMsg);
+                    RaiseOnMessageProduced(errorMessage);
 
                     return;
                 }
@@ -73,17 +73,17 @@ namespace TelviVio.InfrastructureServices.MessageServices
 
                 // These callbacks send debug output and business events to the same ReplyTo
                 // through this service's event.
-                var taskCallacks = _taskCallbacksFactory
-                    .CreateCallacks(RaiseOnMessageProduced, requestMessage.ReplyTo);
+                var taskCallbacks = _taskCallbacksFactory
+                    .CreateCallbacks(RaiseOnMessageProduced, requestMessage.ReplyTo);
 
                 Trace.TraceInformation("FLOW:_taskRunService.Queue...");
                 var taskDone = _taskRunService
-                    .Queue(requestMessage.PayloadData, taskCallacks);
+                    .Queue(requestMessage.PayloadData, taskCallbacks);
 
                 // Sent only after Queue returns; if Queue throws, the requester gets only a
                 // TaskRunError. Callbacks from an already running task may arrive before this
                 // status.
-                var queMessage = new Message()
+                var queuedMessage = new Message()
                 {
                     To = requestMessage.ReplyTo,
                     From = "",
@@ -93,7 +93,7 @@ namespace TelviVio.InfrastructureServices.MessageServices
                 };
 
                 Trace.TraceInformation("FLOW:RaiseOnMessageProduced...");
-                RaiseOnMessageProduced(queMessage);
+                RaiseOnMessageProduced(queuedMessage);
 
                 Trace.TraceInformation("FLOW:taskDone.ContinueWith...");
                 // Runs once the task ends, faulted or not, and sends exactly one TaskRunResult or
@@ -112,7 +112,7 @@ namespace TelviVio.InfrastructureServices.MessageServices
                             To = requestMessage.ReplyTo,
                             ReplyTo = "",
                             PayloadType = "TaskRunError",
-                            PayloadData = t.Exception?.InnerException?.Message?.ToString() ?? t.Exception.ToString()
+                            PayloadData = t.Exception?.InnerException?.Message ?? t.Exception.ToString()
                         };
                     }
                     else
@@ -136,7 +136,7 @@ namespace TelviVio.InfrastructureServices.MessageServices
                 // this branch sends the full exception text rather than only its message.
                 Trace.TraceError("ReplyTo:" + requestMessage.ReplyTo + ", Error:" + ex.ToString());
 
-                var errMMsg = new Message()
+                var errorMessage = new Message()
                 {
                     To = requestMessage.ReplyTo,
                     ReplyTo = "",
@@ -144,7 +144,7 @@ namespace TelviVio.InfrastructureServices.MessageServices
                     PayloadData = (ex.InnerException ?? ex).ToString()
                 };
 
-                RaiseOnMessageProduced(errMMsg);
+                RaiseOnMessageProduced(errorMessage);
             }
         }
 

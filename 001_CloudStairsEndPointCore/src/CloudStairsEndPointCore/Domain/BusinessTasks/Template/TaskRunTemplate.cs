@@ -34,10 +34,10 @@ namespace CloudStairsEndPointCore.Domain.BusinessTasks.Template
         /// <summary>
         /// Wraps the current XML strings. Verification happens later, in ToObjectModel.
         /// </summary>
-        internal void Initialize(TrustedXmlSigningService trustedAuthors, XmlExportImportService exportImportService)
+        internal void Initialize(TrustedXmlSigningService trustedXmlSigningService, XmlExportImportService exportImportService)
         {
-            TrustedTaskTemplate = new TrustedTemplate<TaskTemplate>(TaskTemplateXml, trustedAuthors, exportImportService);
-            TrustedTaskParameters = new TrustedTemplate<StepsParametersTemplate>(TaskParametersXml, trustedAuthors, exportImportService);
+            TrustedTaskTemplate = new TrustedTemplate<TaskTemplate>(TaskTemplateXml, trustedXmlSigningService, exportImportService);
+            TrustedTaskParameters = new TrustedTemplate<StepsParametersTemplate>(TaskParametersXml, trustedXmlSigningService, exportImportService);
         }
 
         public string TaskTemplateXml

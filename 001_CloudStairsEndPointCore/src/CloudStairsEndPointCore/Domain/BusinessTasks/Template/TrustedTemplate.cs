@@ -9,14 +9,14 @@ namespace CloudStairsEndPointCore.Domain.BusinessTasks.Template
     class TrustedTemplate<T>
     {
         private readonly string _templateXml;
-        private readonly TrustedXmlSigningService _trustedAuthors;
-        private readonly XmlExportImportService _exportImportSerivce;
+        private readonly TrustedXmlSigningService _trustedXmlSigningService;
+        private readonly XmlExportImportService _exportImportService;
 
-        public TrustedTemplate(string templateXml, TrustedXmlSigningService trustedAuthors, XmlExportImportService exportImportSerivce)
+        public TrustedTemplate(string templateXml, TrustedXmlSigningService trustedXmlSigningService, XmlExportImportService exportImportService)
         {
             _templateXml = templateXml;
-            _trustedAuthors = trustedAuthors;
-            _exportImportSerivce = exportImportSerivce;
+            _trustedXmlSigningService = trustedXmlSigningService;
+            _exportImportService = exportImportService;
         }
 
         /// <summary>
@@ -24,7 +24,7 @@ namespace CloudStairsEndPointCore.Domain.BusinessTasks.Template
         /// </summary>
         public T ToObjectModel()
         {
-            return _exportImportSerivce.ImportFromXml<T>(_templateXml, _trustedAuthors);
+            return _exportImportService.ImportFromXml<T>(_templateXml, _trustedXmlSigningService);
         }
 
         public string TemplateXml
