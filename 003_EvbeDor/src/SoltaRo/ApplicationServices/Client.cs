@@ -67,11 +67,9 @@ namespace SoltaRo.ApplicationServices
             // The shared registrars add their types to this builder first. Registrations made
             // later in this constructor for the same service take precedence, because Autofac uses
             // the last registration by default.
-            var r = new RuntimeCommonComponentsRegistrar(builder);
-            r.RegisterInternalTypes();
+            new RuntimeCommonComponentsRegistrar(builder).RegisterInternalTypes();
 
-            var t = new TaskParametersComponentsRegistrar(builder);
-            t.RegisterInternalTypes();
+            new TaskParametersComponentsRegistrar(builder).RegisterInternalTypes();
 
             // FindInternalConstructors lets Autofac build these types through their internal
             // constructors. Without it, only public constructors would be considered.

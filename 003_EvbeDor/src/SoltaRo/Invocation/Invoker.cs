@@ -29,7 +29,7 @@ namespace SoltaRo.Invocation
         public Action<BusinessEvent> OnBusinessEvent;
 
         private readonly SharedSettings _sharedSettings;
-        private readonly Func<ITransportService, string, RemoteHubMessageService> _externalTranportMessageServiceFactory;
+        private readonly Func<ITransportService, string, RemoteHubMessageService> _externalTransportMessageServiceFactory;
         private readonly MessagingTransportServiceSimpleFactory _messagingTransportServiceFactory;
         private readonly Func<Message> _messageFactory;
         private readonly XmlExportImportService _exportImportService;
@@ -54,7 +54,7 @@ namespace SoltaRo.Invocation
         {
             _sharedSettings = sharedSettings;
             _messageFactory = messageFactory;
-            _externalTranportMessageServiceFactory = externalTransportServiceFactory;
+            _externalTransportMessageServiceFactory = externalTransportServiceFactory;
             _messagingTransportServiceFactory = mqttTransportServiceFactory;
             _exportImportService = exportImportService;
             _trustedXmlSigningService = trustedXmlSigningService;
@@ -117,12 +117,9 @@ namespace SoltaRo.Invocation
 
             string clientName = "client-" + Guid.NewGuid().ToString("N");
 
-            string user = User;
-            string password = Password;
-
-            using (var externalTransportService = _messagingTransportServiceFactory(new MessagingConnectionInfo("messaging.example", 5671, clientName, user, password, TrustedCertificates.Certificates, false, null)))
+            using (var externalTransportService = _messagingTransportServiceFactory(new MessagingConnectionInfo("messaging.example", 5671, clientName, User, Password, TrustedCertificates.Certificates, false, null)))
             {
-                var messageService = _externalTranportMessageServiceFactory(externalTransportService, invokeMessage.ReplyTo);
+                var messageService = _externalTransportMessageServiceFactory(externalTransportService, invokeMessage.ReplyTo);
 
                 messageService.OnMessageProduced += (s, e) =>
                 {

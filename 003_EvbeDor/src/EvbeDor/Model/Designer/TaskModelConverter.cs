@@ -40,7 +40,7 @@ namespace EvbeDor.Model.Designer
 
         public TaskTemplate ToPersistenceModel(TaskProject taskProject)
         {
-            TaskTemplate result = new TaskTemplate
+            return new TaskTemplate
             {
                 Description = taskProject.Description,
                 TaskTemplateId = taskProject.Id,
@@ -49,8 +49,6 @@ namespace EvbeDor.Model.Designer
                     return ToStepRuntimeTemplate(s);
                 }).ToList(),
             };
-
-            return result;
         }
 
         public TaskProject FromXml(string projectXml, Model.Designer.Types.EnvironmentTypes stepTypes)
@@ -112,15 +110,12 @@ namespace EvbeDor.Model.Designer
             {
                 if (!string.IsNullOrWhiteSpace(persistedStep.InputDocument.SourceStepId))
                 {
-                    {
-                        // Steps are looked up by Id, so duplicate step ids bind to the first
-                        // match.
-                        var createdStep = result.Steps.Where(s => s.Id == persistedStep.StepId).First();
-                        // First throws when the SourceStepId names no step in this task.
-                        var createdSourceStep = result.Steps.Where(s => s.Id == persistedStep.InputDocument.SourceStepId).First();
+                    // Steps are looked up by Id, so duplicate step ids bind to the first match.
+                    var createdStep = result.Steps.Where(s => s.Id == persistedStep.StepId).First();
+                    // First throws when the SourceStepId names no step in this task.
+                    var createdSourceStep = result.Steps.Where(s => s.Id == persistedStep.InputDocument.SourceStepId).First();
 
-                        createdStep.InputDocument.SourceStep = createdSourceStep;
-                    }
+                    createdStep.InputDocument.SourceStep = createdSourceStep;
                 }
             }
 

@@ -65,9 +65,7 @@ namespace EvbeDor.Model.Security {
         private X509Certificate2 LoadCertificateFromString(string certificate) {
             // Throws FormatException if the text is not valid Base64.
             byte[] rawData = Convert.FromBase64String(certificate);
-            X509Certificate2 cert = new X509Certificate2(rawData);
-
-            return cert;
+            return new X509Certificate2(rawData);
         }
 
 #endregion

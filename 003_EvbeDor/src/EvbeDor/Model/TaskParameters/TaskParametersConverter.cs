@@ -14,17 +14,17 @@ namespace EvbeDor.Model.TaskParameters {
     /// Maps between the client parameter model and the signed persistence templates.
     /// </summary>
     internal class TaskParametersConverter {
-        private Func<StepsParameters>                  _stepsParametersFactor;
-        private Func<StepsParametersTemplate>          _stepsParamtersTemplateFactory;
-        private Func<StepParametersTemplate>           _stepParamtersTemplateFactory;
+        private Func<StepsParameters>                  _stepsParametersFactory;
+        private Func<StepsParametersTemplate>          _stepsParametersTemplateFactory;
+        private Func<StepParametersTemplate>           _stepParametersTemplateFactory;
         private Func<StepInputVariableTemplate>        _stepInputVariableTemplateFactory;
         private XmlExportImportService                 _xmlExportImportService;
         private TrustedXmlSigningService               _trustedXmlSigningService;
         
-        public TaskParametersConverter(Func<StepsParameters> stepsParametersFactory, Func<StepsParametersTemplate> stepsParamtersTemplateFactory, Func<StepParametersTemplate> stepParamtersTemplateFactory, Func<StepInputVariableTemplate> stepInputVariableTemplateFactory, XmlExportImportService xmlExportImportService, TrustedXmlSigningService trustedXmlSigningService) {
-            this._stepsParametersFactor         = stepsParametersFactory;
-            this._stepParamtersTemplateFactory  = stepParamtersTemplateFactory;
-            this._stepsParamtersTemplateFactory = stepsParamtersTemplateFactory;
+        public TaskParametersConverter(Func<StepsParameters> stepsParametersFactory, Func<StepsParametersTemplate> stepsParametersTemplateFactory, Func<StepParametersTemplate> stepParametersTemplateFactory, Func<StepInputVariableTemplate> stepInputVariableTemplateFactory, XmlExportImportService xmlExportImportService, TrustedXmlSigningService trustedXmlSigningService) {
+            this._stepsParametersFactory        = stepsParametersFactory;
+            this._stepParametersTemplateFactory = stepParametersTemplateFactory;
+            this._stepsParametersTemplateFactory = stepsParametersTemplateFactory;
             this._stepInputVariableTemplateFactory = stepInputVariableTemplateFactory;
             this._xmlExportImportService        = xmlExportImportService;
             this._trustedXmlSigningService      = trustedXmlSigningService;
@@ -36,7 +36,7 @@ namespace EvbeDor.Model.TaskParameters {
         /// </summary>
         public StepsParameters FromXml(string parametersXml) {
             StepsParametersTemplate loadedParameters = _xmlExportImportService.ImportFromXml<StepsParametersTemplate>(parametersXml, _trustedXmlSigningService);
-            StepsParameters steps = _stepsParametersFactor.Invoke();
+            StepsParameters steps = _stepsParametersFactory.Invoke();
             // Collects every step's endpoint id so the single shared endpoint can be chosen after
             // the loop.
             var endPointIdList = new List<string>();
@@ -95,10 +95,10 @@ namespace EvbeDor.Model.TaskParameters {
         /// </summary>
         public StepsParametersTemplate ToPersistenceModel(StepsParameters stepsParameters) {
             
-            StepsParametersTemplate stepsParametersTemplate = _stepsParamtersTemplateFactory.Invoke();
+            StepsParametersTemplate stepsParametersTemplate = _stepsParametersTemplateFactory.Invoke();
             stepsParametersTemplate.PrimaryEndPointId = stepsParameters.EndPointId;
             foreach (StepParameters step in stepsParameters.Steps) {
-                StepParametersTemplate stepParameters = _stepParamtersTemplateFactory.Invoke();
+                StepParametersTemplate stepParameters = _stepParametersTemplateFactory.Invoke();
                 stepParameters.InputDocument = step.InputDocument;
                 stepParameters.EnvironmentId = step.EnvironmentId;
                 stepParameters.EndPointId = stepsParameters.EndPointId;
