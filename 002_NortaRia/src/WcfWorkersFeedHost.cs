@@ -77,8 +77,7 @@ namespace NortaRia
         /// </summary>
         public bool CloseFeed(string key)
         {
-            bool removed;
-            return _activeKeys.TryRemove(key, out removed);
+            return _activeKeys.TryRemove(key, out _);
         }
 
         /// <summary>

@@ -63,9 +63,9 @@ namespace NortaRia
         /// </summary>
         protected override WebRequest GetWebRequest(Uri uri)
         {
-            var w = base.GetWebRequest(uri);
-            w.Timeout = this.timeout;
-            return w;
+            var request = base.GetWebRequest(uri);
+            request.Timeout = this.timeout;
+            return request;
         }
     }
 }

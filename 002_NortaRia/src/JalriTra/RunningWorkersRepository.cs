@@ -34,7 +34,7 @@ namespace JalriTra
             foreach (var worker in appWorkers)
                 using (worker)
                 {
-                    var process = "";
+                    var commandLine = "";
                     try
                     {
                         // StartTime is read through GetStartTime because it can throw for
@@ -49,22 +49,22 @@ namespace JalriTra
                         var location = GetProcessLocation(worker);
 
                         // -- check if paths are equal
-                        if (!ArePathsEqual(GetProcessLocation(worker), _workersLocation))
+                        if (!ArePathsEqual(location, _workersLocation))
                         {
                             Trace.TraceInformation("Worker directory doesn't match: " + location + " " + _workersLocation);
                             continue;
                         }
 
                         // get command line, dispose
-                        process = GetCommandLine(worker);
+                        commandLine = GetCommandLine(worker);
 
-                        if (string.IsNullOrEmpty(process))
+                        if (string.IsNullOrEmpty(commandLine))
                         {
                             Trace.TraceInformation("No command line for worker: " + worker.Id);
                             continue;
                         }
 
-                        Trace.WriteLine("commandLine:" + process);
+                        Trace.WriteLine("commandLine:" + commandLine);
                     }
                     catch (Exception ex) when (ex is InvalidOperationException || ex is System.ComponentModel.Win32Exception)
                     {
@@ -73,13 +73,11 @@ namespace JalriTra
                     }
 
                     // -- build instance of worker
-                    var args = GetAppWorkerCommandArguments(process);
-                    {
-                        var appCode = args[0];
-                        var runtimeHash = args[1];
-                        var configHash = args[2];
-                        yield return new WorkerRuntimeInfoDto(new WorkerConfigDto(appCode, runtimeHash, configHash, /*version intentionally left empty*/""));
-                    }
+                    var args = GetAppWorkerCommandArguments(commandLine);
+                    var appCode = args[0];
+                    var runtimeHash = args[1];
+                    var configHash = args[2];
+                    yield return new WorkerRuntimeInfoDto(new WorkerConfigDto(appCode, runtimeHash, configHash, /*version intentionally left empty*/""));
                 }
         }
 
@@ -130,9 +128,9 @@ namespace JalriTra
         /// Modules[0] is the main executable module. Reading it can throw for processes of other
         /// sessions or bitness.
         /// </summary>
-        private static string GetProcessLocation(Process module)
+        private static string GetProcessLocation(Process process)
         {
-            return System.IO.Path.GetDirectoryName(module.Modules[0].FileName);
+            return System.IO.Path.GetDirectoryName(process.Modules[0].FileName);
         }
         private static string RemoveTrailingSlash(string path)
         {
