@@ -41,13 +41,13 @@ namespace MsSqlEnvironment
                 {
                     while (reader.Read())
                         rows.Add(new XElement("Row", Enumerable.Range(0, reader.FieldCount)
-                            .Select(i => new XElement(XmlConvert(reader.GetName(i), i), reader.IsDBNull(i) ? "" : Convert.ToString(reader.GetValue(i))))));
+                            .Select(i => new XElement(ElementName(reader.GetName(i), i), reader.IsDBNull(i) ? "" : Convert.ToString(reader.GetValue(i))))));
                 }
                 return rows.ToString();
             }
         }
 
-        private static string XmlConvert(string columnName, int index)
+        private static string ElementName(string columnName, int index)
         {
             return string.IsNullOrEmpty(columnName) ? "Column" + index : System.Xml.XmlConvert.EncodeLocalName(columnName);
         }

@@ -132,9 +132,9 @@ namespace Optima.Domain
 			}
 
 			// SQL authentication is used, so the user and password below are required.
-			string sqlTrusitedConnectionStr = "Trusted_Connection=no";
+			string sqlTrustedConnectionStr = "Trusted_Connection=no";
 			string sqlCfgDataBaseStr = KeyValue("Database", sqlCfgDataBase);
-			string sqlServerStr = KeyValue("Server", sqlServerName) + ";" + sqlCfgDataBaseStr + ";" + sqlTrusitedConnectionStr;
+			string sqlServerStr = KeyValue("Server", sqlServerName) + ";" + sqlCfgDataBaseStr + ";" + sqlTrustedConnectionStr;
             
             string provider = "Provider=SQLOLEDB";
 			string pswStr = KeyValue("Password", sqlServerPassword);
@@ -149,7 +149,7 @@ namespace Optima.Domain
             // is quoted, so it stays one value.
             var conStr = provider + ";" + pswStr + ";" + psecureStr + ";" + userStr + ";" + propStr + ";";
 
-            return Convert.ToString(conStr);
+            return conStr;
 		}
 
 		// "keyword=value", the value quoted where it holds characters such as ';' or '"'.
