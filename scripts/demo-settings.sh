@@ -19,5 +19,5 @@ for who in endpoint client; do
 done
 sed -e "s|<SigningCertificate></SigningCertificate>|<SigningCertificate>$(cat "$run/endpoint.pfx.b64")</SigningCertificate>|" \
     -e "s|<TrustedAuthors>|<TrustedAuthors><string>$(cat "$run/client.cer.b64")</string>|" \
-    "$root/001_CloudStairsEndPointCore/EndPoint/endpoint.settings.xml" > "$run/endpoint.settings.xml"
+    "$root/CloudStairsEndPointCore/EndPoint/endpoint.settings.xml" > "$run/endpoint.settings.xml"
 echo "settings: $run/endpoint.settings.xml"
