@@ -14,9 +14,9 @@ namespace EvbeDor.Model.Designer {
         private Func<StepsParameters>        _stepsParametersFactory;
         private Func<TaskProject>            _taskProjectFactory;
 
-        internal TaskDesigner(EnvironmentTypes stepTypes, TaskModelConverter taskModelConverter, Func<StepsParameters> stepParametersFactory, Func<TaskProject> taskProjectFactory) {
+        internal TaskDesigner(EnvironmentTypes stepTypes, TaskModelConverter taskModelConverter, Func<StepsParameters> stepsParametersFactory, Func<TaskProject> taskProjectFactory) {
             this._taskModelConverter = taskModelConverter;
-            this._stepsParametersFactory = stepParametersFactory;
+            this._stepsParametersFactory = stepsParametersFactory;
             this._taskProjectFactory = taskProjectFactory;
             this.StepTypes = stepTypes;
         }
